@@ -32,7 +32,7 @@ namespace HexStreamConverter.Tests
         {
             if (!_form.IsDisposed)
             {
-                Pump(() => Find<Button>("buttonConvert").Enabled);
+                WaitForIdle();
                 _form.Dispose();
             }
             File.Delete(_sourceFile);
@@ -45,17 +45,17 @@ namespace HexStreamConverter.Tests
         }
 
         /// <summary>
-        /// Крутит цикл сообщений, пока условие не выполнится, но не дольше минуты.
+        /// Крутит цикл сообщений, пока конвертирование не закончится, но не дольше минуты.
         /// </summary>
-        private static void Pump(Func<bool> done)
+        private void WaitForIdle()
         {
             var stopwatch = Stopwatch.StartNew();
-            while (!done() && stopwatch.Elapsed < TimeSpan.FromMinutes(1))
+            while (!Find<Button>("buttonConvert").Enabled && stopwatch.Elapsed < TimeSpan.FromMinutes(1))
             {
                 Application.DoEvents();
                 Thread.Sleep(10);
             }
-            Assert.True(done());
+            Assert.True(Find<Button>("buttonConvert").Enabled);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace HexStreamConverter.Tests
         public void ConvertWritesDestination()
         {
             Convert(_sourceFile);
-            Pump(() => Find<Button>("buttonConvert").Enabled);
+            WaitForIdle();
 
             Assert.Equal(new[] { "a", "b", "0x01, 0x02," }, File.ReadAllLines(_destFile));
             AssertFinished("Дамп сконвертирован.", 100);
@@ -115,11 +115,11 @@ namespace HexStreamConverter.Tests
             List<string> messages = CloseMessageBoxes(() =>
             {
                 Convert(missingFile);
-                Pump(() => Find<Button>("buttonConvert").Enabled);
+                WaitForIdle();
                 AssertFinished("Ошибка ковертирования: Дамп не сконвертирован.", 0);
 
                 Convert(_sourceFile);
-                Pump(() => Find<Button>("buttonConvert").Enabled);
+                WaitForIdle();
             });
 
             Assert.Contains(missingFile, Assert.Single(messages));
@@ -134,7 +134,7 @@ namespace HexStreamConverter.Tests
             Find<Button>("buttonStop").PerformClick();
             Assert.Equal("Операция отменяется...", Find<Label>("labelConvertingState").Text);
 
-            Pump(() => Find<Button>("buttonConvert").Enabled);
+            WaitForIdle();
             AssertFinished(string.Empty, 0);
         }
 
@@ -147,7 +147,7 @@ namespace HexStreamConverter.Tests
             Assert.Equal("Конвертирование не закончено. Всё равно закончить работу?", Assert.Single(questions));
             Assert.False(_form.IsDisposed);
 
-            Pump(() => Find<Button>("buttonConvert").Enabled);
+            WaitForIdle();
             Find<Button>("buttonClose").PerformClick();
             Assert.True(_form.IsDisposed);
         }
