@@ -28,7 +28,16 @@ namespace HexStreamConverter
             // File.CreateText overwrites an existing destination, so it is emptied even if
             // conversion later fails.
             _sourceFileStreamReader = File.OpenText(sourceFile);
-            _destFileStreamWriter = File.CreateText(destFile);
+            try
+            {
+                _destFileStreamWriter = File.CreateText(destFile);
+            }
+            catch
+            {
+                // Конечный файл не создан - закрываем уже открытый исходный.
+                _sourceFileStreamReader.Dispose();
+                throw;
+            }
         }
         /// <summary>
         /// Конвертирование файла.

@@ -320,12 +320,12 @@ namespace HexStreamConverter
             // 
             // openFileDialog
             // 
-            openFileDialog.DefaultExt = "dbf";
+            openFileDialog.DefaultExt = "bas";
             openFileDialog.Filter = "Файлы bas (*.bas)|*.bas|Все файлы|*.*";
             // 
             // saveFileDialog
             // 
-            saveFileDialog.DefaultExt = "mdb";
+            saveFileDialog.DefaultExt = "bas";
             saveFileDialog.Filter = "Файлы bas (*.bas)|*.bas|Все файлы|*.*";
             // 
             // textBoxSourceFile
