@@ -14,7 +14,7 @@ namespace HexStreamConverter
 
         private const string formName = "Конвертер Hex-файлов";
         private const string statusTextConvertingInProgress = "Конвертирование...";
-        private const string statusTextCancellinging = "Операция отменяется...";
+        private const string statusTextCancelling = "Операция отменяется...";
         private const string statusTextConvertingOk = "Дамп сконвертирован.";
         private const string statusTextConvertingError = "Ошибка ковертирования: Дамп не сконвертирован.";
         private const string textClosingQuestion = "Конвертирование не закончено. Всё равно закончить работу?";
@@ -119,7 +119,7 @@ namespace HexStreamConverter
         {
             // This text stays only until RunWorkerCompleted replaces it. Stop is enabled only in
             // the Converting state.
-            labelConvertingState.Text = statusTextCancellinging;
+            labelConvertingState.Text = statusTextCancelling;
             convertingThread.CancelAsync();
         }
 
